@@ -27,7 +27,7 @@ namespace BRATEZA
         /// <param name="checkpointName"></param>
         internal BRATEZACheckpoint(BRATEZAWorkspace workspace, String checkpointName = null)
         {
-            workspace.DebugOut("---- Entering BRATEZACheckpoint constructor ----", (int)BRATEZAWorkspace.DebugLevel.Off);
+            workspace.DebugOut("---- Entering BRATEZACheckpoint constructor ----", (int)DebugLevel.Off);
             fWorkspace = workspace;
 
             // Without a name the workspace generates one; a given name must be unused, otherwise
@@ -62,7 +62,7 @@ namespace BRATEZA
         {
             // Runs on the finalizer thread and only writes debug output; it releases no files or
             // workspace state.
-            fWorkspace.DebugOut("---- Entering BRATEZACheckpoint destructor ----", (int)BRATEZAWorkspace.DebugLevel.Off);
+            fWorkspace.DebugOut("---- Entering BRATEZACheckpoint destructor ----", (int)DebugLevel.Off);
         }
 
         /// <summary>

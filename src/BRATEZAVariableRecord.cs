@@ -27,6 +27,14 @@ namespace BRATEZA
         }
 
         /// <summary>
+        /// Constructor used internally for records of equations, which have the same values.
+        /// </summary>
+        internal BRATEZAVariableRecord(BRATEZASymbol symbol, IntPtr symIterPtr)
+            : base(symbol, symIterPtr)
+        {
+        }
+
+        /// <summary>
         /// Copy Constructor
         /// </summary>
         /// <param name="record">original <see cref="BRATEZAVariableRecord"/></param>

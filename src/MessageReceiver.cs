@@ -77,7 +77,7 @@ namespace BRATEZA
 
     protected override void SetVisibleCore(bool value)
     {
-      if (instance == null)
+      if (!IsHandleCreated)
         // Force handle creation
         CreateHandle();
 
