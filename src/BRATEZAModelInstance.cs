@@ -178,7 +178,8 @@ namespace BRATEZA
         /// <summary> Destructor </summary>
         ~BRATEZAModelInstance()
         {
-            fCheckpoint.WorkSpace.DebugOut("---- Entering BRATEZAModelInstance destructor ----", 0);
+            // A constructor that threw may have left fCheckpoint unset.
+            if (fCheckpoint != null) fCheckpoint.WorkSpace.DebugOut("---- Entering BRATEZAModelInstance destructor ----", 0);
             Dispose(true);
         }
 
