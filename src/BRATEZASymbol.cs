@@ -91,33 +91,29 @@ namespace BRATEZA
         throw new BRATEZAException("Different dimensions: " + keys.Length + " vs. " + fDim);
     }
 
-    public BRATEZASymbolRecord AddRecord(params string[] keys)
+    private delegate bool RecordCall(IntPtr symPtr, string[] keys, ref IntPtr recPtr);
+
+    /// <summary>
+    /// Checks the record lock (for a call that adds) and the dimension, and wraps the record the call gives.
+    /// </summary>
+    private BRATEZASymbolRecord Record(RecordCall call, string[] keys, bool adds)
     {
-      if (fBRATEZADatabase.fRecordLock)
+      if (adds && fBRATEZADatabase.fRecordLock)
         throw new BRATEZAException("Cannot add data records to record-locked database");
       CheckDim(keys);
       IntPtr recPtr = IntPtr.Zero;
-      fBRATEZADatabase.CheckForGMDError(fBRATEZADatabase.GMD.gmdAddRecord(fSymPtr, keys, ref recPtr));
+      fBRATEZADatabase.CheckForGMDError(call(fSymPtr, keys, ref recPtr));
       return MakeRecord(recPtr);
     }
 
-    public BRATEZASymbolRecord FindRecord(params string[] keys)
-    {
-      CheckDim(keys);
-      IntPtr recPtr = IntPtr.Zero;
-      fBRATEZADatabase.CheckForGMDError(fBRATEZADatabase.GMD.gmdFindRecord(fSymPtr, keys, ref recPtr));
-      return MakeRecord(recPtr);
-    }
+    public BRATEZASymbolRecord AddRecord(params string[] keys) { return Record(fBRATEZADatabase.GMD.gmdAddRecord, keys, true); }
 
-    public BRATEZASymbolRecord MergeRecord(params string[] keys)
-    {
-      if (fBRATEZADatabase.fRecordLock)
-        throw new BRATEZAException("Cannot add data records to record-locked database");
-      CheckDim(keys);
-      IntPtr recPtr = IntPtr.Zero;
-      fBRATEZADatabase.CheckForGMDError(fBRATEZADatabase.GMD.gmdMergeRecord(fSymPtr, keys, ref recPtr));
-      return MakeRecord(recPtr);
-    }
+    public BRATEZASymbolRecord FindRecord(params string[] keys) { return Record(fBRATEZADatabase.GMD.gmdFindRecord, keys, false); }
+
+    /// <summary>
+    /// The record with the given keys, added with default values when it is not there.
+    /// </summary>
+    public BRATEZASymbolRecord MergeRecord(params string[] keys) { return Record(fBRATEZADatabase.GMD.gmdMergeRecord, keys, true); }
 
     /// <summary>
     /// Removes the record with the given keys.
