@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Linq;
 using System.Threading;
 
 namespace BRATEZA
@@ -37,8 +36,6 @@ namespace BRATEZA
         {
             return new BRATEZAJob(workspace, source, checkpoint);
         }
-
-        public string Name { get { return fJobName; } }
 
         internal void GenerateBRATEZAEvent(BRATEZAEventArgs e)
         {

@@ -164,12 +164,13 @@ namespace BRATEZA
       List<BRATEZASymbolDomainViolation> dvs = new List<BRATEZASymbolDomainViolation>();
       foreach (BRATEZASymbolRecord rec in this)
       {
+        string[] keys = rec.Keys;
         bool[] viol = new bool[fDim];
         bool any = false;
         for (int i = 0; i < fDim; i++)
           if (domPtr[i] != IntPtr.Zero)
           {
-            viol[i] = !fBRATEZADatabase.GMD.gmdFindRecord(domPtr[i], new string[] { rec.Keys[i] }, ref recPtr);
+            viol[i] = !fBRATEZADatabase.GMD.gmdFindRecord(domPtr[i], new string[] { keys[i] }, ref recPtr);
             if (viol[i]) any = true;
             else gmdcs.dll_gmdFreeSymbolIterator(IntPtr.Zero, recPtr);
           }

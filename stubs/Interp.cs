@@ -320,7 +320,7 @@ namespace BRATEZA
       E e = Expr();
       Sym s = Find(name, 1);
       if (idx.Length != s.Dim) throw ExecErr("dimension of " + name + " is " + s.Dim);
-      foreach (var b in Bind(idx.Where(i => i[0] != '\'').ToArray(), new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)))
+      foreach (var b in Bind(idx, null))
       {
         string[] keys = Labels(idx, b);
         double v = Eval(e, b, null).C;
@@ -438,9 +438,11 @@ namespace BRATEZA
       return new E { Op = 'r', Name = id, Idx = Eat("(") ? IndexList() : new string[0] };
     }
 
-    /// <summary>All bindings of the named sets to their elements, each name bound once.</summary>
+    /// <summary>All bindings of the named sets (quoted labels skipped) to their elements, each name bound once, within outer (none when null).</summary>
     private IEnumerable<Dictionary<string, string>> Bind(string[] sets, Dictionary<string, string> outer)
     {
+      outer = outer ?? new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+      sets = sets.Where(x => x[0] != '\'').ToArray();
       if (sets.Length == 0) { yield return outer; yield break; }
       Sym s = Find(sets[0], 0);
       string[] rest = sets.Skip(1).Where(x => !string.Equals(x, sets[0], StringComparison.OrdinalIgnoreCase)).ToArray();
@@ -508,7 +510,7 @@ namespace BRATEZA
       {
         Sym s = Find(n, 3);
         if (s.Lhs == null) throw ExecErr("equation " + n + " has no definition");
-        foreach (var b in Bind(s.EqIdx.Where(i => i[0] != '\'').ToArray(), new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)))
+        foreach (var b in Bind(s.EqIdx, null))
         {
           Lin l = Eval(s.Lhs, b, m).Add(Eval(s.Rhs, b, m), -1);
           var row = new GenModel.Entry { Sym = s.Name, Labels = Labels(s.EqIdx, b), IsRow = true, Type = s.Type, Coefs = l.T };

@@ -88,7 +88,7 @@ namespace BRATEZA
     public int gevRestoreLogStat(ref IntPtr lsHandle)
     {
       fLog = gmdcs.Get<LogState>(lsHandle);
-      gmdcs.dll_gmdFreeSymbolIterator(IntPtr.Zero, lsHandle);
+      gmdcs.Free(lsHandle);
       lsHandle = IntPtr.Zero;
       return 0;
     }
@@ -126,7 +126,7 @@ namespace BRATEZA
 
     public void Dispose()
     {
-      if (fPtr != IntPtr.Zero) gmdcs.dll_gmdFreeSymbolIterator(IntPtr.Zero, fPtr);
+      if (fPtr != IntPtr.Zero) gmdcs.Free(fPtr);
       fPtr = IntPtr.Zero;
     }
   }

@@ -40,6 +40,7 @@ namespace BRATEZA
     private gmomcs fGMO;
 
     internal static IntPtr Handle(object o) { return GCHandle.ToIntPtr(GCHandle.Alloc(o)); }
+    internal static void Free(IntPtr p) { GCHandle.FromIntPtr(p).Free(); }
     internal static T Get<T>(IntPtr p) { return (T)GCHandle.FromIntPtr(p).Target; }
     internal static string Key(string[] keys) { return string.Join("\u0001", keys); }
 
@@ -133,10 +134,7 @@ namespace BRATEZA
       Sym s = Get<Sym>(symPtr);
       if (keys.Length != s.Dim) return Fail("Different dimensions: " + keys.Length + " vs. " + s.Dim);
       if (s.Index.ContainsKey(Key(keys))) return Fail("Record (" + string.Join(",", keys) + ") of " + s.Name + " already exists");
-      Rec r = new Rec { Keys = (string[])keys.Clone(), Vals = Defaults(s.Type, s.UserInfo) };
-      s.Recs.Add(r);
-      s.Index[Key(keys)] = r;
-      recPtr = Handle(new Cursor { S = s, R = r });
+      recPtr = Handle(new Cursor { S = s, R = Store(s, (string[])keys.Clone(), Defaults(s.Type, s.UserInfo), "") });
       return true;
     }
 
@@ -206,7 +204,7 @@ namespace BRATEZA
 
     public static bool dll_gmdFreeSymbolIterator(IntPtr gmdPtr, IntPtr iterPtr)
     {
-      GCHandle.FromIntPtr(iterPtr).Free();
+      Free(iterPtr);
       return true;
     }
 
@@ -251,7 +249,7 @@ namespace BRATEZA
         Sym c = Get<Sym>(p);
         for (int i = 0; i < s.Dim; i++)
           if (s.DomPtr[i] != IntPtr.Zero) c.DomPtr[i] = fByName[Get<Sym>(s.DomPtr[i]).Name].Handle;
-        foreach (Rec r in s.Recs) c.Index[Key(r.Keys)] = Store(c, r.Keys, (double[])r.Vals.Clone(), r.Text);
+        foreach (Rec r in s.Recs) Store(c, r.Keys, (double[])r.Vals.Clone(), r.Text);
       }
       return true;
     }
@@ -260,6 +258,7 @@ namespace BRATEZA
     {
       Rec r = new Rec { Keys = keys, Vals = vals, Text = text };
       s.Recs.Add(r);
+      s.Index[Key(keys)] = r;
       return r;
     }
 
@@ -271,23 +270,18 @@ namespace BRATEZA
       return true;
     }
 
-    private Sym Merge(string name, int dim, int type, int userInfo)
+    /// <summary>The record of a model column or row, added with its symbol where missing.</summary>
+    private Rec EntryRecord(GenModel.Entry e)
     {
       Sym s;
-      if (!fByName.TryGetValue(name, out s))
+      Rec r;
+      if (!fByName.TryGetValue(e.Sym, out s))
       {
         IntPtr p = IntPtr.Zero;
-        gmdAddSymbol(name, dim, type, userInfo, "", ref p);
+        gmdAddSymbol(e.Sym, e.Labels.Length, e.IsRow ? 3 : 2, e.Type, "", ref p);
         s = Get<Sym>(p);
       }
-      return s;
-    }
-
-    private static Rec MergeRec(Sym s, string[] keys)
-    {
-      Rec r;
-      if (!s.Index.TryGetValue(Key(keys), out r)) s.Index[Key(keys)] = r = Store(s, keys, Defaults(s.Type, s.UserInfo), "");
-      return r;
+      return s.Index.TryGetValue(Key(e.Labels), out r) ? r : Store(s, e.Labels, Defaults(s.Type, s.UserInfo), "");
     }
 
     /// <summary>Registers the model and adds its variables and equations with their records, filling same-named symbols.</summary>
@@ -295,11 +289,7 @@ namespace BRATEZA
     {
       gmdRegisterGMO(gmoPtr);
       GenModel m = fGMO.Model;
-      foreach (GenModel.Entry e in m.Cols.Concat(m.Rows))
-      {
-        Sym s = Merge(e.Sym, e.Labels.Length, e.IsRow ? 3 : 2, e.Type);
-        MergeRec(s, e.Labels).Vals = (double[])e.V.Clone();
-      }
+      foreach (GenModel.Entry e in m.Cols.Concat(m.Rows)) EntryRecord(e).Vals = (double[])e.V.Clone();
       return true;
     }
 
@@ -356,7 +346,7 @@ namespace BRATEZA
       if (err != null) return Fail(err);
       foreach (GenModel.Entry e in fGMO.Model.Cols.Concat(fGMO.Model.Rows))
       {
-        Rec r = MergeRec(Merge(e.Sym, e.Labels.Length, e.IsRow ? 3 : 2, e.Type), e.Labels);
+        Rec r = EntryRecord(e);
         r.Vals[0] = e.V[0];
         r.Vals[1] = e.V[1];
       }

@@ -63,7 +63,7 @@ namespace BRATEZA
 
     public void Dispose()
     {
-      if (fPtr != IntPtr.Zero) gmdcs.dll_gmdFreeSymbolIterator(IntPtr.Zero, fPtr);
+      if (fPtr != IntPtr.Zero) gmdcs.Free(fPtr);
       fPtr = IntPtr.Zero;
     }
   }
