@@ -45,9 +45,9 @@ namespace BRATEZA
 
     public void Stop()
     {
-      // instance is set from SetVisibleCore on the form thread, so calling Stop before that thread
-      // has started throws.
-      if (instance == null)
+      // The handle is created from SetVisibleCore on the form thread, so calling Stop before that
+      // thread has started throws; Run waits for the handle before it starts the job.
+      if (!IsHandleCreated)
         throw new InvalidOperationException("Message receiver not started");
 
       BRATEZAEventArgs gea = new BRATEZAEventArgs();
@@ -56,14 +56,8 @@ namespace BRATEZA
       job.GenerateBRATEZAEvent(gea);
       // Closing must happen on the form's thread, hence Invoke; the finish event is raised first,
       // on the caller's thread.
-      instance.Invoke(new MethodInvoker(instance.endForm));
+      Invoke(new MethodInvoker(endForm));
     }
-
-    /// <summary>
-    /// Static, so a second receiver overwrites the first and Stop may close the most recent form
-    /// rather than this one.
-    /// </summary>
-    private static MessageReceiver instance;
 
     private void runForm()
     {
@@ -81,7 +75,6 @@ namespace BRATEZA
         // Force handle creation
         CreateHandle();
 
-      instance = this;
       // Forcing false keeps the window hidden even though Application.Run asks to show it.
       value = false;
       base.SetVisibleCore(value);

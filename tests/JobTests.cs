@@ -1,4 +1,8 @@
+using System;
 using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using BRATEZA;
 using Xunit;
 
@@ -62,5 +66,16 @@ Model transport / all /;
     {
         Assert.Throws<BRATEZAException>(() => Run(code, null, null));
         Assert.Contains(error, File.ReadAllText(Path.Combine(ws.WorkingDirectory, "log.txt")));
+    }
+
+    [Fact]
+    public async Task OverlappingJobsEachEndTheirOwnReceiver()
+    {
+        Func<int, string> grid = n => string.Format("Sets i / {0} /, j / {0} /;\nParameter p(i,j);\np(i,j) = 1;", string.Join(", ", Enumerable.Range(0, n).Select(k => "e" + k)));
+        BRATEZACheckpoint a = ws.AddCheckpoint("a"), b = ws.AddCheckpoint("b");
+        Task<string> first = Task.Run(() => Run(grid(400), null, a));
+        while (!first.IsCompleted && !File.Exists(Path.Combine(ws.WorkingDirectory, "loga.txt"))) Thread.Sleep(10);
+        Assert.Contains("Normal completion", Run(grid(800), null, b));
+        Assert.Contains("Normal completion", await first);
     }
 }
