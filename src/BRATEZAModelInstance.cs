@@ -295,6 +295,8 @@ namespace BRATEZA
             // gmdInfo here aborts, so records may only be added after Instantiate.
             if (dummy > 0) throw new BRATEZAException("SyncDB of " + fModelInstanceName + " with unique elements. No AddRecord allowed prior to Instantiate");
             bool ScenFound = false;
+            // Modifiers of an earlier call that failed are dropped.
+            fModifiers.Clear();
             foreach (var m in modifiers)
             {
                 // Modifiers must belong to this instance's sync database, because Solve later
