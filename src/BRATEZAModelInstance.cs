@@ -501,36 +501,42 @@ namespace BRATEZA
             // For this call the option file is looked up in the working directory, named after the
             // solver, with an extension derived from the option file number.
             fGMO.gmoNameOptFileSet(Path.Combine(fCheckpoint.WorkSpace.WorkingDirectory, Solver + "." + fCheckpoint.WorkSpace.OptFileExtension(OldJ)));
-            fSyncDB.CheckForGMDError(fSyncDB.GMD.gmdCallSolver(Solver));
-            // In debug mode the instance is also written out by convert and convertd into its
-            // scratch directory after the real solve. That step changes the option file settings,
-            // which are restored below.
-            if (miOpt != null && miOpt.Debug)
+            try
             {
-                using (StreamWriter w = new StreamWriter(Path.Combine(fCheckpoint.WorkSpace.WorkingDirectory, fModelInstanceName, "convert.opt")))
+                fSyncDB.CheckForGMDError(fSyncDB.GMD.gmdCallSolver(Solver));
+                // In debug mode the instance is also written out by convert and convertd into its
+                // scratch directory after the real solve. That step changes the option file settings,
+                // which are restored below.
+                if (miOpt != null && miOpt.Debug)
                 {
-                    w.WriteLine("brateza " + Path.Combine(fCheckpoint.WorkSpace.WorkingDirectory, fModelInstanceName, "brateza.gms"));
-                    w.Close();
+                    using (StreamWriter w = new StreamWriter(Path.Combine(fCheckpoint.WorkSpace.WorkingDirectory, fModelInstanceName, "convert.opt")))
+                    {
+                        w.WriteLine("brateza " + Path.Combine(fCheckpoint.WorkSpace.WorkingDirectory, fModelInstanceName, "brateza.gms"));
+                        w.Close();
+                    }
+                    using (StreamWriter w = new StreamWriter(Path.Combine(fCheckpoint.WorkSpace.WorkingDirectory, fModelInstanceName, "convertd.opt")))
+                    {
+                        w.WriteLine("jacobian " + Path.Combine(fCheckpoint.WorkSpace.WorkingDirectory, fModelInstanceName, "jacobian.gdx"));
+                        w.WriteLine("dictmap " + Path.Combine(fCheckpoint.WorkSpace.WorkingDirectory, fModelInstanceName, "dictmap.gdx"));
+                        w.Close();
+                    }
+                    fGMO.gmoOptFileSet(1);
+                    fGMO.gmoNameOptFileSet(Path.Combine(fCheckpoint.WorkSpace.WorkingDirectory, fModelInstanceName, "convert.opt"));
+                    fSyncDB.CheckForGMDError(fSyncDB.GMD.gmdCallSolver("convert"));
+                    fGMO.gmoNameOptFileSet(Path.Combine(fCheckpoint.WorkSpace.WorkingDirectory, fModelInstanceName, "convertd.opt"));
+                    fSyncDB.CheckForGMDError(fSyncDB.GMD.gmdCallSolver("convertd"));
                 }
-                using (StreamWriter w = new StreamWriter(Path.Combine(fCheckpoint.WorkSpace.WorkingDirectory, fModelInstanceName, "convertd.opt")))
-                {
-                    w.WriteLine("jacobian " + Path.Combine(fCheckpoint.WorkSpace.WorkingDirectory, fModelInstanceName, "jacobian.gdx"));
-                    w.WriteLine("dictmap " + Path.Combine(fCheckpoint.WorkSpace.WorkingDirectory, fModelInstanceName, "dictmap.gdx"));
-                    w.Close();
-                }
-                fGMO.gmoOptFileSet(1);
-                fGMO.gmoNameOptFileSet(Path.Combine(fCheckpoint.WorkSpace.WorkingDirectory, fModelInstanceName, "convert.opt"));
-                fSyncDB.CheckForGMDError(fSyncDB.GMD.gmdCallSolver("convert"));
-                fGMO.gmoNameOptFileSet(Path.Combine(fCheckpoint.WorkSpace.WorkingDirectory, fModelInstanceName, "convertd.opt"));
-                fSyncDB.CheckForGMDError(fSyncDB.GMD.gmdCallSolver("convertd"));
             }
-            // restore temporarily changed options
-            fGMO.gmoOptFileSet(OldI);
-            // The original option file number and name are restored, so per-call options do not
-            // carry over to later solves.
-            fGMO.gmoNameOptFileSet(OldStr);
-            // reset the log back to its old status, must be done before data from the log will be used
-            if (output == Console.Out) fGEV.gevRestoreLogStat(ref LogSave);
+            finally
+            {
+                // restore temporarily changed options
+                fGMO.gmoOptFileSet(OldI);
+                // The original option file number and name are restored, so per-call options do not
+                // carry over to later solves.
+                fGMO.gmoNameOptFileSet(OldStr);
+                // reset the log back to its old status, must be done before data from the log will be used
+                if (output == Console.Out) fGEV.gevRestoreLogStat(ref LogSave);
+            }
 
             // output solvelog to the requested output
             if (output != null && output != Console.Out)
