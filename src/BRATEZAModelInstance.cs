@@ -157,10 +157,10 @@ namespace BRATEZA
             fSyncDB.CheckForGMDError(fSyncDB.GMD.gmdRegisterGMO(fGMO.GetgmoPtr()));
             fLogAvailable = sourceMI.fLogAvailable;
             fSelectedSolver = sourceMI.fSelectedSolver;
-            string OldStr = sourceMI.fGMO.gmoNameOptFile();
+            string OldOptFileName = sourceMI.fGMO.gmoNameOptFile();
             // This rebuilds the option file name from the source's name and the copied solver
             // selection, in the same way Instantiate does.
-            fGMO.gmoNameOptFileSet(Path.Combine(Path.GetDirectoryName(OldStr), fSelectedSolver + Path.GetExtension(OldStr)));
+            fGMO.gmoNameOptFileSet(Path.Combine(Path.GetDirectoryName(OldOptFileName), fSelectedSolver + Path.GetExtension(OldOptFileName)));
             fInstantiated = true;
             // The lock state matches that of an instance after Instantiate.
             fSyncDB.fSymbolLock = true;
@@ -287,13 +287,13 @@ namespace BRATEZA
             // surfaces even for an instance that is already instantiated.
             gopt = new BRATEZAOptions(fCheckpoint.WorkSpace, options);
             if (fInstantiated) throw new BRATEZAException("ModelInstance " + fModelInstanceName + " already instatiated");
-            int dummy = 0;
+            int nrUniqueElements = 0;
             double avgNz = 0;
             string txt = string.Empty;
-            fSyncDB.CheckForGMDError(fSyncDB.GMD.gmdInfo(1, ref dummy, ref avgNz, ref txt));
+            fSyncDB.CheckForGMDError(fSyncDB.GMD.gmdInfo(1, ref nrUniqueElements, ref avgNz, ref txt));
             // The sync database must hold no records before instantiation. Any count reported by
             // gmdInfo here aborts, so records may only be added after Instantiate.
-            if (dummy > 0) throw new BRATEZAException("SyncDB of " + fModelInstanceName + " with unique elements. No AddRecord allowed prior to Instantiate");
+            if (nrUniqueElements > 0) throw new BRATEZAException("SyncDB of " + fModelInstanceName + " with unique elements. No AddRecord allowed prior to Instantiate");
             bool ScenFound = false;
             // Modifiers of an earlier call that failed are dropped.
             fModifiers.Clear();
@@ -410,11 +410,11 @@ namespace BRATEZA
             if (fGMO.gmoLoadDataLegacy(ref loadMsg) != 0) throw new BRATEZAException("Could not load model instance: " + loadMsg);
             // The solver configured for this model type becomes the default for later Solve calls.
             fSelectedSolver = gopt.SelectedSolvers[fGMO.gmoModelType()];
-            string OldStr = fGMO.gmoNameOptFile();
+            string OldOptFileName = fGMO.gmoNameOptFile();
             // The option file name keeps its directory and extension but takes the selected solver
             // as its base name. For example, a name in some directory with extension ".opt"
             // becomes "<solver>.opt" in that same directory.
-            fGMO.gmoNameOptFileSet(Path.Combine(Path.GetDirectoryName(OldStr), fSelectedSolver + Path.GetExtension(OldStr)));
+            fGMO.gmoNameOptFileSet(Path.Combine(Path.GetDirectoryName(OldOptFileName), fSelectedSolver + Path.GetExtension(OldOptFileName)));
             fSyncDB.CheckForGMDError(fSyncDB.GMD.gmdInitFromDict(fGMO.GetgmoPtr()));
             gopt.Dispose();
             fInstantiated = true;
@@ -490,17 +490,17 @@ namespace BRATEZA
             if (output == Console.Out) fGEV.gevSwitchLogStat(3, fGEV.gevGetStrOpt("NameLogFile"), false, fGEV.gevGetStrOpt("NameStaFile"), false, null, IntPtr.Zero, ref LogSave);
             string Solver = fSelectedSolver;
             if (miOpt != null) if (miOpt.Solver != null) Solver = miOpt.Solver; 
-            // OldI keeps the original option file number so that it can be restored after the
+            // OldOptFile keeps the original option file number so that it can be restored after the
             // solve, even when a per-call value replaces it.
-            int OldJ = fGMO.gmoOptFile();
-            int OldI = OldJ;
-            string OldStr = fGMO.gmoNameOptFile();
+            int OptFile = fGMO.gmoOptFile();
+            int OldOptFile = OptFile;
+            string OldOptFileName = fGMO.gmoNameOptFile();
             // An OptFile of -1 means the instance's current option file number is kept.
-            if (miOpt != null) if (miOpt.OptFile != -1) OldJ = miOpt.OptFile;
-            fGMO.gmoOptFileSet(OldJ);
+            if (miOpt != null) if (miOpt.OptFile != -1) OptFile = miOpt.OptFile;
+            fGMO.gmoOptFileSet(OptFile);
             // For this call the option file is looked up in the working directory, named after the
             // solver, with an extension derived from the option file number.
-            fGMO.gmoNameOptFileSet(Path.Combine(fCheckpoint.WorkSpace.WorkingDirectory, Solver + "." + fCheckpoint.WorkSpace.OptFileExtension(OldJ)));
+            fGMO.gmoNameOptFileSet(Path.Combine(fCheckpoint.WorkSpace.WorkingDirectory, Solver + "." + fCheckpoint.WorkSpace.OptFileExtension(OptFile)));
             try
             {
                 fSyncDB.CheckForGMDError(fSyncDB.GMD.gmdCallSolver(Solver));
@@ -530,10 +530,10 @@ namespace BRATEZA
             finally
             {
                 // restore temporarily changed options
-                fGMO.gmoOptFileSet(OldI);
+                fGMO.gmoOptFileSet(OldOptFile);
                 // The original option file number and name are restored, so per-call options do not
                 // carry over to later solves.
-                fGMO.gmoNameOptFileSet(OldStr);
+                fGMO.gmoNameOptFileSet(OldOptFileName);
                 // reset the log back to its old status, must be done before data from the log will be used
                 if (output == Console.Out) fGEV.gevRestoreLogStat(ref LogSave);
             }

@@ -76,12 +76,12 @@ namespace BRATEZA
 
       foreach (KeyValuePair<string, double> item in data)
       {
-        IntPtr callerPtr = System.IntPtr.Zero;
+        IntPtr recPtr = System.IntPtr.Zero;
         // The level is set through the pointer this call returns, so these two calls must stay in
         // this order.
         fBRATEZADatabase.CheckForGMDError(fBRATEZADatabase.GMD.gmdAddRecord(fSymPtr,
-          new string[] { item.Key }, ref callerPtr));
-        fBRATEZADatabase.CheckForGMDError(fBRATEZADatabase.GMD.gmdSetLevel(callerPtr,
+          new string[] { item.Key }, ref recPtr));
+        fBRATEZADatabase.CheckForGMDError(fBRATEZADatabase.GMD.gmdSetLevel(recPtr,
           item.Value));
       }
     }
@@ -106,10 +106,10 @@ namespace BRATEZA
           j++;
         }
 
-        IntPtr callerPtr = System.IntPtr.Zero;
+        IntPtr recPtr = System.IntPtr.Zero;
         fBRATEZADatabase.CheckForGMDError(fBRATEZADatabase.GMD.gmdAddRecord(fSymPtr,
-          keys, ref callerPtr));
-        fBRATEZADatabase.CheckForGMDError(fBRATEZADatabase.GMD.gmdSetLevel(callerPtr,
+          keys, ref recPtr));
+        fBRATEZADatabase.CheckForGMDError(fBRATEZADatabase.GMD.gmdSetLevel(recPtr,
           item.Value));
       }
     }

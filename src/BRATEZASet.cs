@@ -73,12 +73,12 @@ namespace BRATEZA
 
       foreach (KeyValuePair<string, string> item in data)
       {
-        IntPtr callerPtr = System.IntPtr.Zero;
+        IntPtr recPtr = System.IntPtr.Zero;
         fBRATEZADatabase.CheckForGMDError(fBRATEZADatabase.GMD.gmdAddRecord(fSymPtr,
-          new string[] { item.Key }, ref callerPtr));
+          new string[] { item.Key }, ref recPtr));
         // The element text is attached through the pointer returned by the add call, so the add
         // must come first.
-        fBRATEZADatabase.CheckForGMDError(fBRATEZADatabase.GMD.gmdSetElemText(callerPtr,
+        fBRATEZADatabase.CheckForGMDError(fBRATEZADatabase.GMD.gmdSetElemText(recPtr,
           item.Value));
       }
     }
@@ -103,10 +103,10 @@ namespace BRATEZA
           j++;
         }
 
-        IntPtr callerPtr = System.IntPtr.Zero;
+        IntPtr recPtr = System.IntPtr.Zero;
         fBRATEZADatabase.CheckForGMDError(fBRATEZADatabase.GMD.gmdAddRecord(fSymPtr,
-          keys, ref callerPtr));
-        fBRATEZADatabase.CheckForGMDError(fBRATEZADatabase.GMD.gmdSetElemText(callerPtr,
+          keys, ref recPtr));
+        fBRATEZADatabase.CheckForGMDError(fBRATEZADatabase.GMD.gmdSetElemText(recPtr,
           item.Value));
       }
     }

@@ -33,18 +33,18 @@ namespace BRATEZA
 
 		public BRATEZASymbolRecord Current {	
 			get{
-				IntPtr fRecPtr = IntPtr.Zero;				
+				IntPtr recPtr = IntPtr.Zero;				
 				// Each read builds a new record object, so it is only meaningful after MoveNext
 				// has returned true.
-				fSymbol.BRATEZADatabase.CheckForGMDError(fSymbol.BRATEZADatabase.GMD.gmdCopySymbolIterator(fSymIterPtr,ref fRecPtr));
+				fSymbol.BRATEZADatabase.CheckForGMDError(fSymbol.BRATEZADatabase.GMD.gmdCopySymbolIterator(fSymIterPtr,ref recPtr));
 				if(fSymbol is BRATEZAVariable)
-				   return new BRATEZAVariableRecord((BRATEZAVariable)fSymbol, fRecPtr);		   
+				   return new BRATEZAVariableRecord((BRATEZAVariable)fSymbol, recPtr);		   
 				if(fSymbol is BRATEZAEquation)
-					return new BRATEZAEquationRecord((BRATEZAEquation)fSymbol, fRecPtr);
+					return new BRATEZAEquationRecord((BRATEZAEquation)fSymbol, recPtr);
 				if(fSymbol is BRATEZAParameter)
-					return new BRATEZAParameterRecord((BRATEZAParameter)fSymbol,fRecPtr);
+					return new BRATEZAParameterRecord((BRATEZAParameter)fSymbol,recPtr);
 				if(fSymbol is BRATEZASet)
-					return new BRATEZASetRecord((BRATEZASet)fSymbol,fRecPtr);		
+					return new BRATEZASetRecord((BRATEZASet)fSymbol,recPtr);		
 				// Reached for symbols of any other type.
 				throw new BRATEZAException("Invalid operation");
 			}
