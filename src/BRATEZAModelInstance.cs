@@ -141,8 +141,8 @@ namespace BRATEZA
                 // A modifier without a data symbol is a parameter modifier, and it keeps only its
                 // update type.
                 if (mod.DataSym == null) fModifiers.Add(new BRATEZAModifier(fSyncDB.GetParameter(mod.BratezaSym.Name), mod.UpdType));
-                else if (mod.BratezaSym is BRATEZAVariable) fModifiers.Add(new BRATEZAModifier((BRATEZASymbol)fSyncDB.GetVariable(mod.BratezaSym.Name), mod.UpdAction, fSyncDB.GetParameter(mod.DataSym.Name), mod.UpdType));
-                else if (mod.BratezaSym is BRATEZAEquation) fModifiers.Add(new BRATEZAModifier((BRATEZASymbol)fSyncDB.GetEquation(mod.BratezaSym.Name), mod.UpdAction, fSyncDB.GetParameter(mod.DataSym.Name), mod.UpdType));
+                else if (mod.BratezaSym is BRATEZAVariable) fModifiers.Add(new BRATEZAModifier(fSyncDB.GetVariable(mod.BratezaSym.Name), mod.UpdAction, fSyncDB.GetParameter(mod.DataSym.Name), mod.UpdType));
+                else if (mod.BratezaSym is BRATEZAEquation) fModifiers.Add(new BRATEZAModifier(fSyncDB.GetEquation(mod.BratezaSym.Name), mod.UpdAction, fSyncDB.GetParameter(mod.DataSym.Name), mod.UpdType));
                 else throw new BRATEZAException("Unexpected Symbol as Modifier");
             }
             string cntrFile = string.Empty;
@@ -549,7 +549,7 @@ namespace BRATEZA
                     fGEV.gevSwitchLogStat(0, "", false, "", false, null, IntPtr.Zero, ref LogSave);
                     // The log is read with shared read/write access because the environment still
                     // has the file registered, and logging is suspended around the read.
-                    using (StreamReader r = new StreamReader((Stream)new FileStream(fGEV.gevGetStrOpt("NameLogFile"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                    using (StreamReader r = new StreamReader(new FileStream(fGEV.gevGetStrOpt("NameLogFile"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
                     {
                         string Line;
                         while ((Line = r.ReadLine()) != null) output.WriteLine(Line);

@@ -70,13 +70,12 @@ namespace BRATEZA
 
       if (1 != fDim)
       {
-        var ex = new BRATEZAException("Dimension must be 1");
-        throw ex;
+        throw new BRATEZAException("Dimension must be 1");
       }
 
       foreach (KeyValuePair<string, double> item in data)
       {
-        IntPtr recPtr = System.IntPtr.Zero;
+        IntPtr recPtr = IntPtr.Zero;
         // The level is set through the pointer this call returns, so these two calls must stay in
         // this order.
         fBRATEZADatabase.CheckForGMDError(fBRATEZADatabase.GMD.gmdAddRecord(fSymPtr,
@@ -99,14 +98,10 @@ namespace BRATEZA
           throw (new BRATEZAException("Different dimensions: " + item.Key.Count + " vs. " + fDim));
         // Copies the key into an array of exactly fDim strings for the native call.
         string[] keys = new string[fDim];
-        int j = 0;
         for (int i = 0; i < fDim; ++i)
-        {
-          keys[j] = item.Key[i];
-          j++;
-        }
+          keys[i] = item.Key[i];
 
-        IntPtr recPtr = System.IntPtr.Zero;
+        IntPtr recPtr = IntPtr.Zero;
         fBRATEZADatabase.CheckForGMDError(fBRATEZADatabase.GMD.gmdAddRecord(fSymPtr,
           keys, ref recPtr));
         fBRATEZADatabase.CheckForGMDError(fBRATEZADatabase.GMD.gmdSetLevel(recPtr,

@@ -67,13 +67,12 @@ namespace BRATEZA
       // all.
       if (1 != fDim)
       {
-        var ex = new BRATEZAException("Dimension must be 1");
-        throw ex;
+        throw new BRATEZAException("Dimension must be 1");
       }
 
       foreach (KeyValuePair<string, string> item in data)
       {
-        IntPtr recPtr = System.IntPtr.Zero;
+        IntPtr recPtr = IntPtr.Zero;
         fBRATEZADatabase.CheckForGMDError(fBRATEZADatabase.GMD.gmdAddRecord(fSymPtr,
           new string[] { item.Key }, ref recPtr));
         // The element text is attached through the pointer returned by the add call, so the add
@@ -96,14 +95,10 @@ namespace BRATEZA
           throw (new BRATEZAException("Different dimensions: " + item.Key.Count + " vs. " + fDim));
         // Copies the key into an array of exactly fDim strings for the native call.
         string[] keys = new string[fDim];
-        int j = 0;
         for (int i = 0; i < fDim; ++i)
-        {
-          keys[j] = item.Key[i];
-          j++;
-        }
+          keys[i] = item.Key[i];
 
-        IntPtr recPtr = System.IntPtr.Zero;
+        IntPtr recPtr = IntPtr.Zero;
         fBRATEZADatabase.CheckForGMDError(fBRATEZADatabase.GMD.gmdAddRecord(fSymPtr,
           keys, ref recPtr));
         fBRATEZADatabase.CheckForGMDError(fBRATEZADatabase.GMD.gmdSetElemText(recPtr,

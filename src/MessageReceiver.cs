@@ -85,7 +85,7 @@ namespace BRATEZA
       if (m.Msg == WM_COPYDATA)
       {
         // lpData is marshalled as an ANSI null-terminated string; cbData is not used to bound it.
-        COPYDATASTRUCT cds = (COPYDATASTRUCT)m.GetLParam((new COPYDATASTRUCT().GetType()));
+        COPYDATASTRUCT cds = (COPYDATASTRUCT)m.GetLParam(typeof(COPYDATASTRUCT));
         BRATEZAEventArgs gea = new BRATEZAEventArgs();
         gea.Message = cds.lpData;
         job.GenerateBRATEZAEvent(gea);
