@@ -27,7 +27,7 @@ namespace BRATEZA
         /// </summary>
         internal BRATEZADatabase(BRATEZAWorkspace workspace, BRATEZADatabase sourceDatabase, string databaseName, bool symbolLock)
         {
-            workspace.DebugOut("---- Entering BRATEZADatabase constructor ----", 0);
+            workspace.DebugOut("---- Entering BRATEZADatabase constructor ----", (int)DebugLevel.Off);
             fName = databaseName;
             fGMD = new gmdcs();
             if (sourceDatabase != null)

@@ -22,7 +22,7 @@ namespace BRATEZA
 
         private BRATEZAJob(BRATEZAWorkspace workspace, string source, BRATEZACheckpoint checkpoint)
         {
-            workspace.DebugOut("---- Entering BRATEZAJob constructor ----", 0);
+            workspace.DebugOut("---- Entering BRATEZAJob constructor ----", (int)DebugLevel.Off);
             fWorkspace = workspace;
             fSource = source;
             fCheckpointStart = checkpoint;

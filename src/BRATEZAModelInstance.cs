@@ -81,7 +81,7 @@ namespace BRATEZA
         internal BRATEZAModelInstance(BRATEZACheckpoint checkpoint, string modelInstanceName = null)
         {
             string msgStr = string.Empty;
-            checkpoint.WorkSpace.DebugOut("---- Entering BRATEZAModelInstance constructor ----", 0);
+            checkpoint.WorkSpace.DebugOut("---- Entering BRATEZAModelInstance constructor ----", (int)DebugLevel.Off);
             // Without a name the workspace generates a unique one. With a name, a duplicate throws
             // before any resources are created.
             if (modelInstanceName == null) fModelInstanceName = checkpoint.WorkSpace.ModelInstanceAdd();
@@ -109,7 +109,7 @@ namespace BRATEZA
         internal BRATEZAModelInstance(BRATEZAModelInstance sourceMI, string modelInstanceName = null)
         {
             string msgStr = string.Empty;
-            sourceMI.Checkpoint.WorkSpace.DebugOut("---- Entering BRATEZAModelInstance constructor ----", 0);
+            sourceMI.Checkpoint.WorkSpace.DebugOut("---- Entering BRATEZAModelInstance constructor ----", (int)DebugLevel.Off);
             // Copying needs the source's environment and loaded model, so the source must be
             // undisposed and already instantiated.
             if (sourceMI._disposed) throw new BRATEZAException("Source BRATEZAModelInstance was disposed already, cannot copy from it");
@@ -179,7 +179,7 @@ namespace BRATEZA
         ~BRATEZAModelInstance()
         {
             // A constructor that threw may have left fCheckpoint unset.
-            if (fCheckpoint != null) fCheckpoint.WorkSpace.DebugOut("---- Entering BRATEZAModelInstance destructor ----", 0);
+            if (fCheckpoint != null) fCheckpoint.WorkSpace.DebugOut("---- Entering BRATEZAModelInstance destructor ----", (int)DebugLevel.Off);
             Dispose(true);
         }
 
@@ -462,7 +462,7 @@ namespace BRATEZA
                 // it is Inherit. Otherwise the call's type applies, with Inherit mapped to 1
                 // (BaseCase). For example, Solve(Accumulate) with a modifier typed Zero uses 0,
                 // and Solve(Inherit) with an Inherit modifier uses 1.
-                if (updateType == SymbolUpdateType.Inherit) mut = 1;
+                if (updateType == SymbolUpdateType.Inherit) mut = (int)SymbolUpdateType.BaseCase;
                 else mut = (int)updateType;
                 if (mod.UpdType != SymbolUpdateType.Inherit) mut = (int)mod.UpdType;
                 // A parameter modifier is updated from itself with action 0; variables and

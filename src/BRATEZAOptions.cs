@@ -15,7 +15,7 @@ namespace BRATEZA
         /// <param name="optionsFrom">Options to copy the values from</param>
         public BRATEZAOptions(BRATEZAWorkspace workspace, BRATEZAOptions optionsFrom = null)
         {
-            workspace.DebugOut("---- Entering BRATEZAOptions constructor ----", 0);
+            workspace.DebugOut("---- Entering BRATEZAOptions constructor ----", (int)DebugLevel.Off);
             LogOption = 3;
             if (optionsFrom != null)
             {

@@ -25,7 +25,7 @@ namespace BRATEZA
             fWorkingDirectory = Path.GetFullPath(workingDirectory ?? Path.Combine(Path.GetTempPath(), "brateza" + Path.GetRandomFileName()));
             Directory.CreateDirectory(fWorkingDirectory);
             fSystemDirectory = systemDirectory ?? AppDomain.CurrentDomain.BaseDirectory;
-            DebugOut("---- Entering BRATEZAWorkspace constructor ----", 0);
+            DebugOut("---- Entering BRATEZAWorkspace constructor ----", (int)DebugLevel.Off);
         }
 
         public string WorkingDirectory { get { return fWorkingDirectory; } }
